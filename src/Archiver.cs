@@ -83,7 +83,7 @@ namespace MP3Archiver
 			}
 			// The log path is fixed here for each run, before any file is handled, because the
 			// catch block in ProcessFile appends to it.
-			PROBLEM_LOG = mDestinationFolder + "\\problemlog.txt";
+			PROBLEM_LOG = mDestinationFolder + Path.DirectorySeparatorChar + "problemlog.txt";
 			foreach (string folder in mFolders) {
 				ProcessDirectory(folder);
 			}
@@ -113,11 +113,11 @@ namespace MP3Archiver
 						case MusicType.MP3:
 							ID3v1 id3mp3 = new ID3v1(file);
 							id3mp3.Read();
-							path = mDestinationFolder + "\\" + CleanDirectoryName(id3mp3.Artist) + "\\" + CleanDirectoryName(id3mp3.Album);
+							path = mDestinationFolder + Path.DirectorySeparatorChar + CleanDirectoryName(id3mp3.Artist) + Path.DirectorySeparatorChar + CleanDirectoryName(id3mp3.Album);
 							break;
 						case MusicType.WMA:
 							WMAID3.WMAID3Tag id3wma = new WMAID3.WMAID3Tag(file);
-							path = mDestinationFolder + "\\" + CleanDirectoryName(id3wma.artist) + "\\" + CleanDirectoryName(id3wma.album);
+							path = mDestinationFolder + Path.DirectorySeparatorChar + CleanDirectoryName(id3wma.artist) + Path.DirectorySeparatorChar + CleanDirectoryName(id3wma.album);
 							break;
 						default:
 							throw new Exception("Cannot handle music type: " + type.ToString());
@@ -125,7 +125,10 @@ namespace MP3Archiver
 					TryCreatingFolder(path);
 					// Overwrite is on, so a later file with the same name under the same artist
 					// and album replaces the earlier copy.
-					File.Copy(file, path + "\\" + GetFileName(file), true);
+					File.Copy(file, path + Path.DirectorySeparatorChar + GetFileName(file), true);
+					if(mRemoveSourceFile) {
+						File.Delete(file);
+					}
 					processedFile(this, new ProcessedEventArgs(file, false));
 				}
 				catch (Exception ex) {
@@ -146,15 +149,15 @@ namespace MP3Archiver
 		}
 		
 		private string GetFileName(string filePath) {
-			// "C:\music\a.mp3" gives "a.mp3". With no backslash, LastIndexOf returns -1 and the
+			// "C:\music\a.mp3" gives "a.mp3". With no separator, LastIndexOf returns -1 and the
 			// whole string is returned.
-			return filePath.Substring(filePath.LastIndexOf("\\")+1);
+			return filePath.Substring(filePath.LastIndexOf(Path.DirectorySeparatorChar)+1);
 		}
 		
 		private void HandleProblemFile(string file) {
-			string path = mDestinationFolder + "\\problemfiles";
+			string path = mDestinationFolder + Path.DirectorySeparatorChar + "problemfiles";
 			TryCreatingFolder(path);
-			File.Copy(file, path + "\\" + GetFileName(file), true);
+			File.Copy(file, path + Path.DirectorySeparatorChar + GetFileName(file), true);
 		}
 		
 		private void LogProblemFile(Exception ex, string file) {
