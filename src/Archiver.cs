@@ -77,8 +77,8 @@ namespace MP3Archiver
 		}
 		
 		public void Process() {
-			// Only the empty string is rejected here.
-			if(mDestinationFolder == string.Empty) {
+			// A destination that is empty or was never set is rejected here.
+			if(string.IsNullOrEmpty(mDestinationFolder)) {
 				throw new Exception("Destination folder not set");
 			}
 			// The log path is fixed here for each run, before any file is handled, because the
@@ -134,9 +134,13 @@ namespace MP3Archiver
 				catch (Exception ex) {
 					LogProblemFile(ex, file);
 					// The problem is logged before the copy, so the log entry stays even if
-					// copying to the problem folder throws. That exception is not caught and ends
-					// Process.
-					HandleProblemFile(file);
+					// copying to the problem folder throws. Then the file stays only where it was,
+					// and the rest of the files are still handled.
+					try {
+						HandleProblemFile(file);
+					}
+					catch (Exception) {
+					}
 					processedFile(this, new ProcessedEventArgs(file, true));
 				}
 			}
@@ -179,6 +183,10 @@ namespace MP3Archiver
 			dir = dir.Replace(">", " ");
 			dir = dir.Replace("<", " ");
 			dir = dir.Replace("|", " ");
+			// "." or ".." would name this folder or the one above it, so their dots become spaces too
+			if(dir == "." || dir == "..") {
+				dir = dir.Replace(".", " ");
+			}
 			return dir;
 		}
 		

@@ -43,11 +43,13 @@ namespace MP3Archiver.Tests
 			string music = Folder("music"), dest = Folder("dest");
 			string acdc = Write(music, "a.mp3", "AC/DC", "Back in Black");
 			string other = Write(music, "b.MP3", "Artist", "Album", ' ');
+			string dots = Write(music, "c.mp3", "..", "Album");
 			string[] lines = Run(0, dest, music, "-mp3");
 			Assert.Equal(File.ReadAllBytes(acdc), File.ReadAllBytes(Path.Combine(dest, "AC DC", "Back in Black", "a.mp3")));
 			Assert.Equal(File.ReadAllBytes(other), File.ReadAllBytes(Path.Combine(dest, "Artist", "Album", "b.MP3")));
-			Assert.Equal(new[] {"archived " + acdc, "archived " + other, "done"}, lines.Order());
-			Assert.Equal("done", lines[2]);
+			Assert.Equal(File.ReadAllBytes(dots), File.ReadAllBytes(Path.Combine(dest, "  ", "Album", "c.mp3")));
+			Assert.Equal(new[] {"archived " + acdc, "archived " + other, "archived " + dots, "done"}, lines.Order());
+			Assert.Equal("done", lines[3]);
 		}
 		
 		[Fact]
@@ -80,10 +82,17 @@ namespace MP3Archiver.Tests
 		public void LogsAndCopiesAnMp3WithNoTag() {
 			string music = Folder("music"), dest = Folder("dest");
 			string file = Write(music, "untagged.mp3");
-			string[] lines = Run(0, dest, music, "-mp3");
+			string locked = Write(Folder("locked"), "locked.mp3", "A", "X");
+			string[] lines;
+			string message;
+			// a file held open by another program can't be copied to problemfiles either, and the next folder is still handled
+			using(File.Open(locked, FileMode.Open, FileAccess.Read, FileShare.None)) {
+				message = Assert.Throws<IOException>(() => File.OpenRead(locked)).Message;
+				lines = Run(0, dest, Path.GetDirectoryName(locked), music, "-mp3");
+			}
 			Assert.Equal(File.ReadAllBytes(file), File.ReadAllBytes(Path.Combine(dest, "problemfiles", "untagged.mp3")));
-			Assert.Equal(file + " Exception: File has no ID3v1 tag\r\n", File.ReadAllText(Path.Combine(dest, "problemlog.txt")));
-			Assert.Equal(new[] {"problem " + file, "done"}, lines);
+			Assert.Equal(locked + " Exception: " + message + "\r\n" + file + " Exception: File has no ID3v1 tag\r\n", File.ReadAllText(Path.Combine(dest, "problemlog.txt")));
+			Assert.Equal(new[] {"problem " + locked, "problem " + file, "done"}, lines);
 		}
 		
 		[Fact]
