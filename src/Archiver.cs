@@ -96,8 +96,8 @@ namespace MP3Archiver
 			}
 			// A folder's own files are handled before any of its subfolders.
 			if(mRecurse) {
-				foreach (string dir2 in Directory.GetDirectories(dir)) {
-					ProcessDirectory(dir2);
+				foreach (string subDir in Directory.GetDirectories(dir)) {
+					ProcessDirectory(subDir);
 				}
 			}
 		}
