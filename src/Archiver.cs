@@ -165,8 +165,7 @@ namespace MP3Archiver
 		}
 		
 		private void LogProblemFile(Exception ex, string file) {
-			string problem = string.Empty;
-			problem = file + " Exception: " + ex.Message + "\r\n";
+			string problem = file + " Exception: " + ex.Message + "\r\n";
 			File.AppendAllText(PROBLEM_LOG, problem);
 		}
 		
